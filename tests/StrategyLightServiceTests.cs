@@ -33,6 +33,8 @@ public class StrategyLightServiceTests
     public void Execute2SplitsTextAndLeavesUnsetCells()
     {
         Assert.Equal("3;2;\n7;12;\n0;0;\n", _service.Execute2("Sample.xlsx", "1;2\n3;4\n"));
+        // decimals, an empty item (a blank cell) and text (#VALUE! in the formulas)
+        Assert.Equal("3.5;3;\n3;0;\n#VALUE!;#VALUE!;\n", _service.Execute2("Sample.xlsx", "1.5;2\n3;;4\nabc;1"));
     }
 
     [Fact]
@@ -47,8 +49,13 @@ public class StrategyLightServiceTests
         CalculateException missing = Assert.Throws<CalculateException>(() => _service.Execute2("Missing.xlsx", "1"));
         Assert.Equal("Invalid calculation core '" + Path.Combine("cores", "Missing.xlsx") + "'", missing.Message);
 
-        CalculateException noRegion = Assert.Throws<CalculateException>(
-            () => _service.Execute2(Path.GetFullPath(Path.Combine("data", "NoRegions.xlsx")), "1"));
+        CalculateException noRegion = Assert.Throws<CalculateException>(() => _service.Execute2("NoRegions.xlsx", "1"));
         Assert.Contains("'InputData'", noRegion.Message);
+
+        // workbooks outside the configured folder are refused like missing ones
+        foreach (string outside in new[] { Path.GetFullPath(Path.Combine("data", "NoRegions.xlsx")), Path.Combine("..", "data", "NoRegions.xlsx") })
+        {
+            Assert.StartsWith("Invalid calculation core", Assert.Throws<CalculateException>(() => _service.Execute2(outside, "1")).Message);
+        }
     }
 }

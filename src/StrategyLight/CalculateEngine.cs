@@ -46,7 +46,9 @@ namespace StrategyLight
             {
                 CalculationCore = calculationCore;
             }
-            if (!File.Exists(CalculationCore))
+            // the core must lie inside the configured folder
+            string coreFolder = Path.GetFullPath(Path.Combine(Config.Instance.CalculationCorePath, ".")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(CalculationCore).StartsWith(coreFolder, StringComparison.Ordinal) || !File.Exists(CalculationCore))
             {   
                 Error("Invalid calculation core '" + CalculationCore + "'");
             }
@@ -78,7 +80,7 @@ namespace StrategyLight
         /// </returns>
         public string Execute(string inputData)
         {
-            return GetText(Execute(CreateTable(inputData.Trim(_newRow))));
+            return GetText(Execute(CreateTable(inputData?.Trim(_newRow))));
         }
 
         /// <summary>
@@ -168,11 +170,24 @@ namespace StrategyLight
                 string[] cols = rows[i].Trim(_newCol).Split(_newCol);
                 if (tbl.Columns.Count < cols.Length) {                    
                     for (int k = tbl.Columns.Count; k < cols.Length; k++) {
-                        tbl.Columns.Add(tbl.Columns.Count.ToString(), typeof(int));
+                        tbl.Columns.Add(tbl.Columns.Count.ToString(), typeof(object));
                     }
                 }
-                // add row
-                tbl.LoadDataRow(cols, true);
+                // add row: numbers as numbers, empty items as blanks, other items as text
+                object[] values = new object[cols.Length];
+                for (int k = 0; k < cols.Length; k++)
+                {
+                    double number;
+                    if (double.TryParse(cols[k], out number))
+                    {
+                        values[k] = number;
+                    }
+                    else if (cols[k].Length > 0)
+                    {
+                        values[k] = cols[k];
+                    }
+                }
+                tbl.LoadDataRow(values, true);
             }
             tbl.EndLoadData();
             return tbl;
