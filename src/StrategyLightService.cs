@@ -32,8 +32,8 @@ public class StrategyLightService : System.Web.Services.WebService
     [WebMethod(Description = "Execute calculation in StrategyLight (input data as DataTable).")]
     public DataTable Execute1(string calculationCore, DataTable inputData)
     {
-        CalculateEngine _engine = new CalculateEngine(calculationCore);
-        return _engine.Execute(inputData);
+        CalculateEngine engine = new CalculateEngine(calculationCore);
+        return engine.Execute(inputData);
     }
 
     /// <summary>
@@ -53,8 +53,8 @@ public class StrategyLightService : System.Web.Services.WebService
     [WebMethod(Description = "Execute calculation in StrategyLight (input data as string).")]
     public string Execute2(string calculationCore, string inputData)
     {
-        CalculateEngine _engine = new CalculateEngine(calculationCore);
-        return _engine.Execute(inputData);
+        CalculateEngine engine = new CalculateEngine(calculationCore);
+        return engine.Execute(inputData);
     }
 
 }

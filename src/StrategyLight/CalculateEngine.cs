@@ -138,17 +138,17 @@ namespace StrategyLight
             {
                 return null;
             }
-            StringBuilder _txt = new StringBuilder();
+            StringBuilder txt = new StringBuilder();
             foreach (DataRow r in tbl.Rows)
             {
                 for (int i = 0; i < tbl.Columns.Count; i++)
                 {
-                    _txt.Append(r[i]);
-                    _txt.Append(_newCol);
+                    txt.Append(r[i]);
+                    txt.Append(_newCol);
                 }
-                _txt.Append(_newRow);
+                txt.Append(_newRow);
             }
-            return _txt.ToString();
+            return txt.ToString();
         }
 
         /// <summary>
