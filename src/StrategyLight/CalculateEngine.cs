@@ -58,12 +58,12 @@ namespace StrategyLight
                 _inputRng = _workbook.Worksheets.GetRangeByName(_inputRegionName);
                 if (_inputRng == null)
                 {
-                    Error("Invalid or not existing region with name 'InputData'");
+                    Error("Invalid or not existing region with name '" + _inputRegionName + "'");
                 }
                 _outputRng = _workbook.Worksheets.GetRangeByName(_outputRegionName);
                 if (_outputRng == null)
                 {
-                    Error("Invalid or not existing region with name 'OutputData'");
+                    Error("Invalid or not existing region with name '" + _outputRegionName + "'");
                 }
             }
             Config.Instance.Log.Info("Create calculation engine '" + CalculationCore + "'");
